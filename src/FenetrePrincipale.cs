@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 namespace BlocNotesFacile;
 
@@ -229,7 +230,7 @@ public class FenetrePrincipale : Form
         var mPolice = Element("&Police…", Keys.None, (_, _) => ChoisirPolice());
 
         var sEncodage = new ToolStripMenuItem("&Encodage");
-        foreach (TypeEncodage enc in Enum.GetValues<TypeEncodage>())
+        foreach (TypeEncodage enc in Enum.GetValues(typeof(TypeEncodage)))
         {
             // Each item's handler keeps its own encoding value.
             var e = enc;
@@ -242,7 +243,7 @@ public class FenetrePrincipale : Form
             sEncodage.DropDownItems.Add(it);
         }
         var sFins = new ToolStripMenuItem("Fins de &ligne");
-        foreach (FinLigne fin in Enum.GetValues<FinLigne>())
+        foreach (FinLigne fin in Enum.GetValues(typeof(FinLigne)))
         {
             var f = fin;
             var it = Element(Fichier.Nom(f), Keys.None, (_, _) =>
@@ -300,8 +301,8 @@ public class FenetrePrincipale : Form
     {
         mRetour.Checked = zone.WordWrap;
         mBarre.Checked = barre.Visible;
-        foreach (var (k, it) in mEncodages) it.Checked = k == encodage;
-        foreach (var (k, it) in mFins) it.Checked = k == finLigne;
+        foreach (var k in mEncodages) k.Value.Checked = k.Key == encodage;
+        foreach (var k in mFins) k.Value.Checked = k.Key == finLigne;
     }
 
     private void Marquer()
@@ -390,7 +391,7 @@ public class FenetrePrincipale : Form
 
     private static void NouvelleFenetre()
     {
-        try { Process.Start(new ProcessStartInfo(Environment.ProcessPath!) { UseShellExecute = false }); } catch { }
+        try { Process.Start(new ProcessStartInfo(typeof(FenetrePrincipale).Assembly.Location) { UseShellExecute = false }); } catch { }
     }
 
     private void OuvrirDialogue()
@@ -629,7 +630,7 @@ public class FenetrePrincipale : Form
         if (fenetreRechercher is null || fenetreRechercher.Recherche.Length == 0) return;
         var cmp = fenetreRechercher.Casse ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
         string t = zone.Text;
-        string n = t.Replace(fenetreRechercher.Recherche, par, cmp);
+        string n = cmp == StringComparison.Ordinal ? t.Replace(fenetreRechercher.Recherche, par) : Regex.Replace(t, Regex.Escape(fenetreRechercher.Recherche), _ => par, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         // An unchanged result means there was no occurrence, so nothing is replaced.
         if (n == t)
         {
@@ -742,7 +743,7 @@ public class FenetrePrincipale : Form
     private void ChangerZoom(int z)
     {
         // Zoom stays between 10 % and 500 %.
-        zoom = Math.Clamp(z, 10, 500);
+        zoom = Math.Min(500, Math.Max(10, z));
         AppliquerZoom();
     }
 
@@ -857,9 +858,9 @@ public class FenetrePrincipale : Form
         // Always prints at least one character per page so the print loop cannot stall on text
         // that does not fit.
         if (tombees == 0 && texteAImprimer.Length > 0) tombees = 1;
-        e.Graphics.DrawString(texteAImprimer[..tombees], policeBase, Brushes.Black, zone, formatTexte);
+        e.Graphics.DrawString(texteAImprimer.Substring(0, tombees), policeBase, Brushes.Black, zone, formatTexte);
         // The printed part is dropped, and another page is requested while text remains.
-        texteAImprimer = texteAImprimer[tombees..];
+        texteAImprimer = texteAImprimer.Substring(tombees);
         e.HasMorePages = texteAImprimer.Length > 0;
     }
 

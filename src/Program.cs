@@ -10,7 +10,6 @@ internal static class Program
         // This must run before any GetEncoding(1252) call, which otherwise throws.
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); // ANSI (Windows-1252)
         ApplicationConfiguration.Initialize();
-        Application.SetColorMode(SystemColorMode.System); // suit le theme clair/sombre de Windows
         Application.Run(new FenetrePrincipale(args.Length > 0 ? args[0] : null));
     }
 }
