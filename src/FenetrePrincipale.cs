@@ -493,7 +493,7 @@ public class FenetrePrincipale : Form
                     + "Voulez-vous plutôt l'enregistrer en UTF-8 ?", NomProgramme,
                     MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                 if (rep == DialogResult.Cancel) return false;
-                if (rep == DialogResult.Yes) encodage = TypeEncodage.Utf8;
+                if (rep == DialogResult.Yes) { encodage = TypeEncodage.Utf8; texteChange = true; }
             }
             Fichier.Ecrire(c, zone.Text, encodage, finLigne);
             chemin = c;
