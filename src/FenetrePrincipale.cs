@@ -558,7 +558,10 @@ public class FenetrePrincipale : Form
         if (sel.Length == 0) return;
         try
         {
-            Process.Start(new ProcessStartInfo("https://www.google.com/search?q=" + Uri.EscapeDataString(sel))
+            string url = "https://www.google.com/search?q=" + Uri.EscapeDataString(sel);
+            // Mono no longer hands a URL to the desktop's opener, so on Unix xdg-open is given it.
+            if (Environment.OSVersion.Platform == PlatformID.Unix) Process.Start(new ProcessStartInfo("xdg-open", url) { UseShellExecute = false });
+            else Process.Start(new ProcessStartInfo(url)
             {
                 UseShellExecute = true,
             });
