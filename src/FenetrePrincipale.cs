@@ -846,8 +846,10 @@ public class FenetrePrincipale : Form
     {
         if (e.Graphics is null) return;
         pageImprimee++;
-        // This local shadows the zone field and is the page's margin rectangle.
-        var zone = e.MarginBounds;
+        // This local shadows the zone field and is the page's margin rectangle, in points: Mono
+        // places text in points whatever the page unit, so the page is drawn in points throughout.
+        e.Graphics.PageUnit = GraphicsUnit.Point;
+        var zone = new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f, e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f);
         // Nom du document en haut et numéro de page en bas, hors de la zone du texte
         using var police = new Font("Segoe UI", 9);
         var fmt = new StringFormat { Alignment = StringAlignment.Center };
