@@ -58,10 +58,12 @@ public class MenuEditionTests
     public void Rechercher_part_de_la_selection_et_dit_quand_rien_n_est_trouve()
     {
         using var u = new Utilisateur(Utilisateur.NouveauFichier("abc Abc\nABC"));
+        u.Taper("key F3");
+        var dialogue = Application.OpenForms.OfType<FenetreRechercher>().Single();
+        Assert.Equal(("Rechercher", "", 0), (dialogue.Text, dialogue.Recherche, u.Messages.Count));
         u.Zone.Select(0, 3);
         u.Taper("key ctrl+f");
-        var dialogue = Application.OpenForms.OfType<FenetreRechercher>().Single();
-        Assert.Equal(("Rechercher", "abc"), (dialogue.Text, dialogue.Recherche));
+        Assert.Equal("abc", dialogue.Recherche);
         u.Taper("key F3");
         Assert.Equal(4, u.Zone.SelectionStart);
         u.Taper("key shift+F3");
