@@ -3,19 +3,8 @@ using System.Text;
 namespace BlocNotesFacile.Tests;
 
 /// <summary>Les règles de Fichier : l'encodage et la fin de ligne trouvés, puis réécrits.</summary>
-public class FichierTests : IDisposable
+public class FichierTests
 {
-    private readonly string dossier = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-
-    public void Dispose() => Directory.Delete(dossier, true);
-
-    private string Creer(byte[] octets)
-    {
-        string c = Path.Combine(dossier, "f.txt");
-        File.WriteAllBytes(c, octets);
-        return c;
-    }
-
     [Theory]
     [InlineData(new byte[] { 0xEF, 0xBB, 0xBF, 0x61, 0xC3, 0xA9 }, TypeEncodage.Utf8Bom)]
     [InlineData(new byte[] { 0xFF, 0xFE, 0x61, 0, 0xE9, 0 }, TypeEncodage.Utf16LE)]
@@ -24,7 +13,7 @@ public class FichierTests : IDisposable
     [InlineData(new byte[] { 0x61, 0xE9 }, TypeEncodage.Ansi)]
     public void Lire_trouve_l_encodage_et_garde_le_BOM_hors_du_texte(byte[] octets, TypeEncodage attendu)
     {
-        var (texte, enc, _) = Fichier.Lire(Creer(octets));
+        var (texte, enc, _) = Fichier.Lire(Utilisateur.NouveauFichier(octets));
         Assert.Equal(attendu, enc);
         Assert.Equal("aé", texte);
     }
@@ -38,7 +27,7 @@ public class FichierTests : IDisposable
     [InlineData("a", FinLigne.Windows, "a")]
     public void Lire_trouve_la_fin_de_ligne_et_passe_en_CRLF(string contenu, FinLigne attendue, string texte)
     {
-        var (lu, _, fin) = Fichier.Lire(Creer(Encoding.ASCII.GetBytes(contenu)));
+        var (lu, _, fin) = Fichier.Lire(Utilisateur.NouveauFichier(Encoding.ASCII.GetBytes(contenu)));
         Assert.Equal(attendue, fin);
         Assert.Equal(texte, lu);
     }
@@ -51,10 +40,11 @@ public class FichierTests : IDisposable
     [InlineData(TypeEncodage.Utf8, FinLigne.Windows, new byte[] { 0xC3, 0xA9, 0x0D, 0x0A, 0x7A })]
     public void Ecrire_remet_l_encodage_et_la_fin_de_ligne(TypeEncodage enc, FinLigne fin, byte[] attendu)
     {
-        string c = Creer([1, 2, 3]);
+        string c = Utilisateur.NouveauFichier([1, 2, 3]);
         Fichier.Ecrire(c, "é\r\nz", enc, fin);
         Assert.Equal(attendu, File.ReadAllBytes(c));
-        Assert.Equal(new[] { c }, Directory.GetFiles(dossier));
-        Assert.Equal((enc, fin), (Fichier.Lire(c).enc, Fichier.Lire(c).fin));
+        Assert.Equal(new[] { c }, Directory.GetFiles(Path.GetDirectoryName(c)));
+        var (_, lu, finLue) = Fichier.Lire(c);
+        Assert.Equal((enc, fin), (lu, finLue));
     }
 }
