@@ -27,7 +27,7 @@ public class FenetrePrincipale : Form
     private ToolStripMenuItem mCouper = null!;
     private ToolStripMenuItem mCopier = null!;
     private ToolStripMenuItem mSupprimer = null!;
-    private ToolStripMenuItem mRechercherBing = null!;
+    private ToolStripMenuItem mRechercherWeb = null!;
     private readonly Dictionary<TypeEncodage, ToolStripMenuItem> mEncodages = [];
     private readonly Dictionary<FinLigne, ToolStripMenuItem> mFins = [];
     private FenetreRechercher? fenetreRechercher;
@@ -196,7 +196,7 @@ public class FenetrePrincipale : Form
         mCopier = Element("&Copier", Keys.Control | Keys.C, (_, _) => zone.Copy());
         mSupprimer = Element("&Supprimer", Keys.None, (_, _) => zone.SelectedText = "");
         mSupprimer.ShortcutKeyDisplayString = "Suppr";
-        mRechercherBing = Element("Rechercher sur le &Web", Keys.Control | Keys.E, (_, _) => RechercherWeb());
+        mRechercherWeb = Element("Rechercher sur le &Web", Keys.Control | Keys.E, (_, _) => RechercherWeb());
         mEdition.DropDownItems.AddRange(
         [
             mAnnuler,
@@ -206,7 +206,7 @@ public class FenetrePrincipale : Form
             Element("C&oller", Keys.Control | Keys.V, (_, _) => Coller()),
             mSupprimer,
             new ToolStripSeparator(),
-            mRechercherBing,
+            mRechercherWeb,
             Element("&Rechercher…", Keys.Control | Keys.F, (_, _) => MontrerRecherche(false)),
             Element("Rechercher le &suivant", Keys.F3, (_, _) => ChercherSuivant(false)),
             Element("Rechercher le &précédent", Keys.Shift | Keys.F3, (_, _) => ChercherSuivant(true)),
@@ -221,7 +221,7 @@ public class FenetrePrincipale : Form
             bool selection = zone.SelectionLength > 0;
             mAnnuler.Enabled = zone.CanUndo;
             // Cut, copy, delete and web search are enabled only with a selection.
-            mCouper.Enabled = mCopier.Enabled = mSupprimer.Enabled = mRechercherBing.Enabled = selection;
+            mCouper.Enabled = mCopier.Enabled = mSupprimer.Enabled = mRechercherWeb.Enabled = selection;
         };
 
         // --- Format ---
