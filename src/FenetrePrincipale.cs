@@ -232,26 +232,23 @@ public class FenetrePrincipale : Form
         var sEncodage = new ToolStripMenuItem("&Encodage");
         foreach (TypeEncodage enc in Enum.GetValues(typeof(TypeEncodage)))
         {
-            // Each item's handler keeps its own encoding value.
-            var e = enc;
-            var it = Element(Fichier.Nom(e), Keys.None, (_, _) =>
+            var it = Element(Fichier.Nom(enc), Keys.None, (_, _) =>
             {
-                encodage = e;
+                encodage = enc;
                 Marquer();
             });
-            mEncodages[e] = it;
+            mEncodages[enc] = it;
             sEncodage.DropDownItems.Add(it);
         }
         var sFins = new ToolStripMenuItem("Fins de &ligne");
         foreach (FinLigne fin in Enum.GetValues(typeof(FinLigne)))
         {
-            var f = fin;
-            var it = Element(Fichier.Nom(f), Keys.None, (_, _) =>
+            var it = Element(Fichier.Nom(fin), Keys.None, (_, _) =>
             {
-                finLigne = f;
+                finLigne = fin;
                 Marquer();
             });
-            mFins[f] = it;
+            mFins[fin] = it;
             sFins.DropDownItems.Add(it);
         }
         mFormat.DropDownItems.AddRange(
@@ -332,10 +329,9 @@ public class FenetrePrincipale : Form
         int n = 1;
         foreach (var r in reglages.Recents)
         {
-            string rr = r;
-            mRecents.DropDownItems.Add(new ToolStripMenuItem($"&{n++}  {rr}", null, (_, _) =>
+            mRecents.DropDownItems.Add(new ToolStripMenuItem($"&{n++}  {r}", null, (_, _) =>
             {
-                if (DemanderEnregistrer()) Ouvrir(rr);
+                if (DemanderEnregistrer()) Ouvrir(r);
             }));
         }
         mRecents.DropDownItems.Add(new ToolStripSeparator());
