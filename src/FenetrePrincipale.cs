@@ -796,7 +796,7 @@ public class FenetrePrincipale : Form
         etatPosition.Text = $"Ligne {ligne}, colonne {col}";
         // This equals the length after CRLF pairs are folded, so each Windows line break counts as
         // one character. For example, "a\r\nb" has length 4 and shows as 3 characters.
-        int nb = t.Length - (t.Length - t.Replace("\r\n", "\n").Length);
+        int nb = t.Replace("\r\n", "\n").Length;
         etatCaracteres.Text = zone.SelectionLength > 0
             ? $"{zone.SelectionLength:N0} sélectionnés sur {nb:N0} caractères"
             : $"{nb:N0} caractères";
