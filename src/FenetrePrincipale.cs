@@ -842,24 +842,24 @@ public class FenetrePrincipale : Form
     {
         if (e.Graphics is null) return;
         pageImprimee++;
-        // This local shadows the zone field and is the page's margin rectangle, in points: Mono
-        // places text in points whatever the page unit, so the page is drawn in points throughout.
+        // The page's margin rectangle, in points: Mono places text in points whatever the page
+        // unit, so the page is drawn in points throughout.
         e.Graphics.PageUnit = GraphicsUnit.Point;
-        var zone = new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f, e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f);
+        var cadre = new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f, e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f);
         // Nom du document en haut et numéro de page en bas, hors de la zone du texte
         using var police = new Font("Segoe UI", 9);
         var fmt = new StringFormat { Alignment = StringAlignment.Center };
         // The header is drawn 40 units above the top margin and the page number 20 units below the
         // bottom margin, outside the text area.
-        e.Graphics.DrawString(NomAffiche, police, Brushes.Black, new RectangleF(zone.Left, zone.Top - 40, zone.Width, 20), fmt);
-        e.Graphics.DrawString($"Page {pageImprimee}", police, Brushes.Black, new RectangleF(zone.Left, zone.Bottom + 20, zone.Width, 20), fmt);
+        e.Graphics.DrawString(NomAffiche, police, Brushes.Black, new RectangleF(cadre.Left, cadre.Top - 40, cadre.Width, 20), fmt);
+        e.Graphics.DrawString($"Page {pageImprimee}", police, Brushes.Black, new RectangleF(cadre.Left, cadre.Bottom + 20, cadre.Width, 20), fmt);
         var formatTexte = new StringFormat(StringFormatFlags.LineLimit);
         int tombees, lignes;
-        e.Graphics.MeasureString(texteAImprimer, policeBase, zone.Size, formatTexte, out tombees, out lignes);
+        e.Graphics.MeasureString(texteAImprimer, policeBase, cadre.Size, formatTexte, out tombees, out lignes);
         // Always prints at least one character per page so the print loop cannot stall on text
         // that does not fit.
         if (tombees == 0 && texteAImprimer.Length > 0) tombees = 1;
-        e.Graphics.DrawString(texteAImprimer.Substring(0, tombees), policeBase, Brushes.Black, zone, formatTexte);
+        e.Graphics.DrawString(texteAImprimer.Substring(0, tombees), policeBase, Brushes.Black, cadre, formatTexte);
         // The printed part is dropped, and another page is requested while text remains.
         texteAImprimer = texteAImprimer.Substring(tombees);
         e.HasMorePages = texteAImprimer.Length > 0;
