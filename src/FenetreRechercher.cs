@@ -62,10 +62,10 @@ public class FenetreRechercher : Form
         options.Controls.Add(chkBoucle);
 
         var sens = new GroupBox { Text = "Direction", AutoSize = true, Padding = new Padding(6) };
-        var senses = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill };
-        senses.Controls.Add(radHaut);
-        senses.Controls.Add(radBas);
-        sens.Controls.Add(senses);
+        var boutonsSens = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill };
+        boutonsSens.Controls.Add(radHaut);
+        boutonsSens.Controls.Add(radBas);
+        sens.Controls.Add(boutonsSens);
         options.Controls.Add(sens);
         table.Controls.Add(options, 0, 2);
         table.SetColumnSpan(options, 2);
